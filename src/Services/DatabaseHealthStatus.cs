@@ -3,7 +3,7 @@ namespace MelnoLia.Deployment.Admin.Services;
 /// <summary>
 /// Health status of a domain database
 /// </summary>
-public class DatabaseHealthStatus
+public partial class DatabaseHealthStatus
 {
     /// <summary>
     /// Set by a connection check that can fail, in which case Error carries the message and the

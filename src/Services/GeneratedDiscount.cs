@@ -6,7 +6,7 @@ namespace MelnoLia.Deployment.Admin.Services;
 // GENERATED DISCOUNT MODEL
 // =============================================================================
 
-public class GeneratedDiscount
+public partial class GeneratedDiscount
 {
     /// <summary>
     /// Each new instance gets a fresh GUID string as its id unless one is assigned.

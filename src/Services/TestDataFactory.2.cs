@@ -32,6 +32,9 @@ public class GeneratedUser
     /// </summary>
     public string Id { get; set; } = Guid.NewGuid().ToString();
     public string Email { get; set; } = string.Empty;
+    public string Username { get; set; } = string.Empty;
+    public List<string> Roles { get; set; } = [];
+    public DateTime CreatedAt { get; set; }
     public string DisplayName { get; set; } = string.Empty;
     public string FirstName { get; set; } = string.Empty;
     public string LastName { get; set; } = string.Empty;
@@ -51,6 +54,7 @@ public class GeneratedCategory
     public string Name { get; set; } = string.Empty;
     public string Slug { get; set; } = string.Empty;
     public string? Description { get; set; }
+    public string? ParentId { get; set; }
     public bool IsActive { get; set; } = true;
     public int SortOrder { get; set; }
     public DateTime CreatedUtc { get; set; }
@@ -63,6 +67,9 @@ public class GeneratedProduct
     public string Name { get; set; } = string.Empty;
     public string Slug { get; set; } = string.Empty;
     public string? Description { get; set; }
+    public string? ShortDescription { get; set; }
+    public List<string> ImageUrls { get; set; } = [];
+    public DateTime CreatedAt { get; set; }
     public decimal Price { get; set; }
     public decimal? CompareAtPrice { get; set; }
     public int StockQuantity { get; set; }
@@ -86,6 +93,9 @@ public class GeneratedCustomer
     public string LastName { get; set; } = string.Empty;
     public string? CompanyName { get; set; }
     public string? PhoneNumber { get; set; }
+    public string? Phone { get; set; }
+    public GeneratedAddress? BillingAddress { get; set; }
+    public GeneratedAddress? ShippingAddress { get; set; }
     public string? UserId { get; set; }
     public bool EmailVerified { get; set; } = true;
     public DateTime CreatedAt { get; set; }
@@ -110,6 +120,8 @@ public class GeneratedOrder
     public decimal Subtotal { get; set; }
     public decimal TaxRate { get; set; }
     public decimal TaxAmount { get; set; }
+    public decimal Tax { get; set; }
+    public GeneratedAddress? ShippingAddress { get; set; }
     public decimal ShippingCost { get; set; }
     public decimal Total { get; set; }
     public string Currency { get; set; } = "USD";
@@ -128,9 +140,11 @@ public class GeneratedOrderItem
     public string ProductId { get; set; } = string.Empty;
     public string Sku { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
+    public string ProductName { get; set; } = string.Empty;
     public int Quantity { get; set; }
     public decimal UnitPrice { get; set; }
     public decimal TotalPrice { get; set; }
+    public decimal Total { get; set; }
 }
 
 public class GeneratedReview
@@ -145,22 +159,18 @@ public class GeneratedReview
     public string? Title { get; set; }
     public string Content { get; set; } = string.Empty;
     public string Status { get; set; } = "Approved";
+    public bool IsApproved { get; set; }
     public DateTime CreatedAt { get; set; }
 }
 
-public class GeneratedDiscount
+public partial class GeneratedDiscount
 {
-    public string Id { get; set; } = Guid.NewGuid().ToString();
-    public string Code { get; set; } = string.Empty;
     public string? Description { get; set; }
     public string DiscountType { get; set; } = "Percentage";
     public decimal DiscountValue { get; set; }
-    public decimal? MinimumOrderAmount { get; set; }
-    public int? MaxUses { get; set; }
     public int CurrentUses { get; set; }
     public DateTime StartsUtc { get; set; }
     public DateTime? ExpiresUtc { get; set; }
-    public bool IsActive { get; set; } = true;
 }
 
 public class GeneratedShippingMethod
@@ -169,7 +179,21 @@ public class GeneratedShippingMethod
     public string Name { get; set; } = string.Empty;
     public string? Description { get; set; }
     public decimal BaseCost { get; set; }
+    public decimal Price { get; set; }
     public int MinDeliveryDays { get; set; }
     public int MaxDeliveryDays { get; set; }
+    public int? EstimatedDaysMin { get; set; }
+    public int? EstimatedDaysMax { get; set; }
+    public int SortOrder { get; set; }
     public bool IsActive { get; set; } = true;
+}
+
+public class GeneratedAddress
+{
+    public string Line1 { get; set; } = string.Empty;
+    public string? Line2 { get; set; }
+    public string City { get; set; } = string.Empty;
+    public string State { get; set; } = string.Empty;
+    public string PostalCode { get; set; } = string.Empty;
+    public string Country { get; set; } = string.Empty;
 }

@@ -12,10 +12,9 @@ using MelnoLia.Deployment.Admin.Models;
 /// <summary>
 /// Health status from tenant API
 /// </summary>
-public class DatabaseHealthStatus
+public partial class DatabaseHealthStatus
 {
     public bool DatabaseExists { get; set; }
-    public bool OrderItemsExist { get; set; }
     public bool ProductImagesExist { get; set; }
     public bool ProductVariantsExist { get; set; }
     public List<string> MissingColumns { get; set; } = new();
