@@ -1,0 +1,77 @@
+using System.Security.Claims;
+using Bunit;
+using MelnoLia.AMS.Host;
+using MelnoLia.AMS.Services;
+using MelnoLia.Auth.Core.Services;
+using MelnoLia.Deployment.Admin.Services;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen;
+using Radzen.Blazor;
+
+namespace MelnoLia.Deployment.Admin.Tests;
+
+/// <summary>The stand-in host, started once on loopback test ports, and bUnit contexts that give the
+/// pages the host's own services.</summary>
+public sealed class HostFixture : IAsyncLifetime
+{
+    public const string AdminUrl = "http://localhost:5290";
+    public const string TenantHost = "localhost:5291";
+
+    public WebApplication App { get; private set; } = default!;
+    public HostStore Store => App.Services.GetRequiredService<HostStore>();
+
+    public async Task InitializeAsync()
+    {
+        App = await StandInHost.BuildAsync([$"--Host:AdminUrl={AdminUrl}", $"--Host:TenantUrls:0=http://{TenantHost}",
+            "--Host:TenantUrls:1=http://localhost:5292", "--Host:TenantUrls:2=http://localhost:5293", "--Logging:LogLevel:Default=Warning"]);
+        await App.StartAsync();
+    }
+
+    public async Task DisposeAsync() => await App.DisposeAsync();
+
+    public BunitContext NewContext()
+    {
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+        var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        foreach (var type in new[] { typeof(HostStore), typeof(IDomainService), typeof(ModuleRegistry), typeof(DomainContext),
+                     typeof(ModuleStateSynchronizationService), typeof(ISilverAuthenticationStateProvider), typeof(IHttpClientFactory), typeof(IConfiguration) })
+        {
+            ctx.Services.AddSingleton(type, App.Services.GetRequiredService(type));
+        }
+        ctx.Services.AddSingleton(App.Services.CreateScope().ServiceProvider.GetRequiredService<ITestDataService>());
+        ctx.Services.AddRadzenComponents();
+        ctx.Services.AddScoped<CircuitAuthTokenHolder>();
+        ctx.Services.AddSingleton<IHttpContextAccessor>(new HttpContextAccessor
+        {
+            HttpContext = new DefaultHttpContext { Request = { Scheme = "http", Host = new HostString(new Uri(AdminUrl).Authority) } }
+        });
+        var auth = ctx.AddAuthorization();
+        auth.SetAuthorized("admin");
+        auth.SetRoles("SuperAdmin");
+        auth.SetClaims(new Claim(ClaimTypes.NameIdentifier, "admin"));
+        return ctx;
+    }
+
+    public DomainInfo AddDomain(string hostname, params string[] moduleIds) => Store.Add(new DomainInfo
+    {
+        Id = Guid.NewGuid().ToString("N"), Hostname = hostname, DisplayName = hostname, EnabledModuleIds = moduleIds.ToList(),
+        ConnectionString = $"Data Source={Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():N}.db")}"
+    });
+
+    /// <summary>Answers the confirm dialog that a page opened with the button of the given text.</summary>
+    public static void Confirm(IRenderedComponent<RadzenDialog> dialogs, string button) =>
+        dialogs.WaitForElements("button").First(b => b.TextContent.Trim() == button).Click();
+
+    public static string LastNotice(BunitContext ctx)
+    {
+        var message = ctx.Services.GetRequiredService<NotificationService>().Messages.Last();
+        return $"{message.Summary}: {message.Detail}";
+    }
+}
+
+[CollectionDefinition("host")]
+public class HostCollection : ICollectionFixture<HostFixture>;
