@@ -64,6 +64,7 @@ public static class StandInHost
         app.MapStaticAssets();
         app.MapGet("/", () => Results.Redirect("/admin/deployment"));
         app.MapHostApi();
+        app.MapTenantApi();
         app.MapRazorComponents<App>()
             .AddInteractiveServerRenderMode()
             .AddAdditionalAssemblies(typeof(DeploymentAdminModule).Assembly);

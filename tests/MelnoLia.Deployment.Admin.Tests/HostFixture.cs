@@ -18,15 +18,16 @@ namespace MelnoLia.Deployment.Admin.Tests;
 public sealed class HostFixture : IAsyncLifetime
 {
     public const string AdminUrl = "http://localhost:5290";
-    public const string TenantHost = "localhost:5291";
+    private static readonly int[] TenantPorts = [5291, 5292, 5293, 5294, 5295];
+    private int _tenantsHandedOut;
 
     public WebApplication App { get; private set; } = default!;
     public HostStore Store => App.Services.GetRequiredService<HostStore>();
 
     public async Task InitializeAsync()
     {
-        App = await StandInHost.BuildAsync([$"--Host:AdminUrl={AdminUrl}", $"--Host:TenantUrls:0=http://{TenantHost}",
-            "--Host:TenantUrls:1=http://localhost:5292", "--Host:TenantUrls:2=http://localhost:5293", "--Logging:LogLevel:Default=Warning"]);
+        App = await StandInHost.BuildAsync([$"--Host:AdminUrl={AdminUrl}", "--Logging:LogLevel:Default=Warning",
+            .. TenantPorts.Select((port, i) => $"--Host:TenantUrls:{i}=http://localhost:{port}")]);
         await App.StartAsync();
     }
 
@@ -55,6 +56,9 @@ public sealed class HostFixture : IAsyncLifetime
         auth.SetClaims(new Claim(ClaimTypes.NameIdentifier, "admin"));
         return ctx;
     }
+
+    /// <summary>A tenant hostname that the host serves and that no other test uses.</summary>
+    public string NextTenant() => $"localhost:{TenantPorts[Interlocked.Increment(ref _tenantsHandedOut) - 1]}";
 
     public DomainInfo AddDomain(string hostname, params string[] moduleIds) => Store.Add(new DomainInfo
     {

@@ -105,8 +105,8 @@ public class HostPagesTests(HostFixture host)
 
         var unknown = ctx.Render<ProductDetails>(p => p.Add(x => x.ProductId, "no-such-product"));
         unknown.WaitForAssertion(() => Assert.Contains("Failed to load product", unknown.Markup));
-        unknown.FindAll("button").First(b => b.TextContent.Contains("Go Back")).Click();
-        Assert.EndsWith("/admin/deployment/products", ctx.Services.GetRequiredService<NavigationManager>().Uri);
+        await unknown.InvokeAsync(() => unknown.FindAll("button").First(b => b.TextContent.Contains("Go Back")).Click());
+        unknown.WaitForAssertion(() => Assert.EndsWith("/admin/deployment/products", ctx.Services.GetRequiredService<NavigationManager>().Uri));
     }
 
     [Fact]
