@@ -32,8 +32,8 @@ namespace MelnoLia.ModuleRepository.Models
         public ProductModule[] Modules { get; set; } = [];
     }
 
+    /// <summary>A module of a product; the module's pages read only how many there are.</summary>
     public class ProductModule
     {
-        public string ModuleId { get; set; } = "";
     }
 }

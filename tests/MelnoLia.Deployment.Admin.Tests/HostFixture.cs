@@ -63,7 +63,7 @@ public sealed class HostFixture : IAsyncLifetime
     public DomainInfo AddDomain(string hostname, params string[] moduleIds) => Store.Add(new DomainInfo
     {
         Id = Guid.NewGuid().ToString("N"), Hostname = hostname, DisplayName = hostname, EnabledModuleIds = moduleIds.ToList(),
-        ConnectionString = $"Data Source={Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():N}.db")}"
+        ConnectionString = $"Data Source={Path.Combine(Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "data", "tests")).FullName, $"{Guid.NewGuid():N}.db")}"
     });
 
     /// <summary>Answers the confirm dialog that a page opened with the button of the given text.</summary>
