@@ -67,8 +67,11 @@ public sealed class HostFixture : IAsyncLifetime
     });
 
     /// <summary>Answers the confirm dialog that a page opened with the button of the given text.</summary>
-    public static void Confirm(IRenderedComponent<RadzenDialog> dialogs, string button) =>
-        dialogs.WaitForElements("button").First(b => b.TextContent.Trim() == button).Click();
+    public static void Confirm(IRenderedComponent<RadzenDialog> dialogs, string button)
+    {
+        dialogs.WaitForAssertion(() => Assert.Contains(dialogs.FindAll("button"), b => b.TextContent.Trim() == button));
+        dialogs.InvokeAsync(() => dialogs.FindAll("button").First(b => b.TextContent.Trim() == button).Click()).Wait();
+    }
 
     public static string LastNotice(BunitContext ctx)
     {

@@ -28,15 +28,15 @@ public class HostPagesTests(HostFixture host)
     }
 
     [Fact]
-    public void Deployment_shows_the_mode_and_product_and_a_pending_change_in_multi_mode_the_domain_count()
+    public async Task Deployment_shows_the_mode_and_product_and_a_pending_change_in_multi_mode_the_domain_count()
     {
         using var ctx = host.NewContext();
         host.Store.ActiveProductId = "webshop";
         var page = ctx.Render<DeploymentMode>();
         page.WaitForAssertion(() => Assert.Contains("webshop", page.Find(".current-config").TextContent));
 
-        page.FindAll(".mode-card")[1].Click();
-        Assert.Contains("Switching to Multi mode", Regex.Replace(page.Find(".rz-alert").TextContent, @"\s+", " "));
+        await page.InvokeAsync(() => page.FindAll(".mode-card")[1].Click());
+        page.WaitForAssertion(() => Assert.Contains("Switching to Multi mode", Regex.Replace(page.Find(".rz-alert").TextContent, @"\s+", " ")));
 
         host.AddDomain("count.example");
         host.App.Configuration["MelnoLia:DeploymentMode"] = "Multi";
@@ -61,13 +61,13 @@ public class HostPagesTests(HostFixture host)
         var page = ctx.Render<Products>();
         page.WaitForAssertion(() => Assert.Equal(3, page.FindAll(".product-card").Count));
 
-        page.Find("input").Input("crm");
+        await page.InvokeAsync(() => page.Find("input").Input("crm"));
         page.WaitForAssertion(() => Assert.Equal("Member Portal", page.Find(".product-card h4").TextContent), TimeSpan.FromSeconds(3));
-        page.Find("input").Input("");
+        await page.InvokeAsync(() => page.Find("input").Input(""));
         page.WaitForAssertion(() => Assert.Equal(3, page.FindAll(".product-card").Count), TimeSpan.FromSeconds(3));
 
-        page.FindAll(".rz-selectbar .rz-button").First(b => b.TextContent.Contains("Community")).Click();
-        Assert.Single(page.FindAll(".product-card"));
+        await page.InvokeAsync(() => page.FindAll(".rz-selectbar .rz-button").First(b => b.TextContent.Contains("Community")).Click());
+        page.WaitForAssertion(() => Assert.Single(page.FindAll(".product-card")));
 
         var install = page.FindAll("button").First(b => b.TextContent.Contains("Install")).ClickAsync(new());
         HostFixture.Confirm(dialogs, "Install");
