@@ -7,8 +7,7 @@ namespace MelnoLia.Deployment.Admin.Tests;
 [Collection("host")]
 public class DomainEditTests(HostFixture host)
 {
-    private static Task Click(IRenderedComponent<DomainEdit> page, string text) =>
-        page.FindAll("button").First(b => b.QuerySelector(".rz-button-text")?.TextContent == text).ClickAsync(new MouseEventArgs());
+    private static Task Click(IRenderedComponent<DomainEdit> page, string text) => HostFixture.Button(page, text).ClickAsync(new MouseEventArgs());
 
     [Fact]
     public async Task A_new_domain_is_saved_with_its_modules_and_an_empty_hostname_saves_nothing()

@@ -23,6 +23,7 @@ public sealed class HostFixture : IAsyncLifetime
 
     public WebApplication App { get; private set; } = default!;
     public HostStore Store => App.Services.GetRequiredService<HostStore>();
+    public ITestDataService TestDataService => App.Services.CreateScope().ServiceProvider.GetRequiredService<ITestDataService>();
 
     public async Task InitializeAsync()
     {
@@ -43,7 +44,7 @@ public sealed class HostFixture : IAsyncLifetime
         {
             ctx.Services.AddSingleton(type, App.Services.GetRequiredService(type));
         }
-        ctx.Services.AddSingleton(App.Services.CreateScope().ServiceProvider.GetRequiredService<ITestDataService>());
+        ctx.Services.AddSingleton(TestDataService);
         ctx.Services.AddRadzenComponents();
         ctx.Services.AddScoped<CircuitAuthTokenHolder>();
         ctx.Services.AddSingleton<IHttpContextAccessor>(new HttpContextAccessor
@@ -72,6 +73,10 @@ public sealed class HostFixture : IAsyncLifetime
         dialogs.WaitForAssertion(() => Assert.Contains(dialogs.FindAll("button"), b => b.TextContent.Trim() == button));
         dialogs.InvokeAsync(() => dialogs.FindAll("button").First(b => b.TextContent.Trim() == button).Click()).Wait();
     }
+
+    /// <summary>The Radzen button whose text is the given one.</summary>
+    public static AngleSharp.Dom.IElement Button(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> cut, string text) =>
+        cut.FindAll("button").First(b => b.QuerySelector(".rz-button-text")?.TextContent == text);
 
     public static string LastNotice(BunitContext ctx)
     {

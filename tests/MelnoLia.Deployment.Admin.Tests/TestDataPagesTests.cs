@@ -10,10 +10,7 @@ namespace MelnoLia.Deployment.Admin.Tests;
 [Collection("host")]
 public class TestDataPagesTests(HostFixture host)
 {
-    private ITestDataService Service => host.App.Services.CreateScope().ServiceProvider.GetRequiredService<ITestDataService>();
-
-    private static AngleSharp.Dom.IElement Button(IRenderedComponent<Microsoft.AspNetCore.Components.IComponent> cut, string text) =>
-        cut.FindAll("button").First(b => b.QuerySelector(".rz-button-text")?.TextContent == text);
+    private ITestDataService Service => host.TestDataService;
 
     [Fact]
     public async Task Quick_deploy_creates_the_domain_with_its_bundles_and_seeds_it_and_reuses_an_existing_hostname()
@@ -26,14 +23,14 @@ public class TestDataPagesTests(HostFixture host)
         var page = ctx.Render<TestData>();
         page.WaitForElement(".stat-card");
 
-        var deployed = Button(page, "Quick Deploy").ClickAsync(new());
+        var deployed = HostFixture.Button(page, "Quick Deploy").ClickAsync(new());
         dialogs.WaitForElement("input[name=hostname]");
-        Assert.True(Button(dialogs, "Deploy").HasAttribute("disabled"));
+        Assert.True(HostFixture.Button(dialogs, "Deploy").HasAttribute("disabled"));
         await dialogs.Find("input[name=hostname]").ChangeAsync(new() { Value = hostname });
         await dialogs.FindAll("label.bundle-toggle").First(l => l.TextContent.Contains("Marketplace")).QuerySelector(".rz-chkbox-box")!.ClickAsync(new());
         await dialogs.Find(".rz-dropdown").ClickAsync(new());
         await dialogs.FindAll(".rz-dropdown-item").First(item => item.TextContent.Contains("Minimal")).ClickAsync(new());
-        await Button(dialogs, "Deploy").ClickAsync(new());
+        await HostFixture.Button(dialogs, "Deploy").ClickAsync(new());
         await deployed;
 
         var domain = host.Store.GetDomains().Single(d => d.Hostname == hostname);
@@ -83,22 +80,22 @@ public class TestDataPagesTests(HostFixture host)
 
         await page.FindAll(".bundle-card").First(c => c.TextContent.Contains("Marketplace")).ClickAsync(new());
         Assert.Equal(["Authentication", "E-Commerce", "Marketplace"], page.FindAll(".bundle-card.selected h6").Select(h => h.TextContent));
-        await Button(page, "Apply Bundles").ClickAsync(new());
+        await HostFixture.Button(page, "Apply Bundles").ClickAsync(new());
         Assert.Equal(8, domain.EnabledModuleIds.Count);
 
         await page.FindAll(".profile-card").First(c => c.TextContent.Contains("Minimal")).ClickAsync(new());
         await page.Find(".option-toggle .rz-switch").ClickAsync(new());
-        await Button(page, "Seed Data").ClickAsync(new());
+        await HostFixture.Button(page, "Seed Data").ClickAsync(new());
         var counts = await Service.GetEntityCountsAsync(domain.Id);
         Assert.Equal((10, 0), (counts["Products"], counts["Orders"]));
 
-        var reseed = Button(page, "Reset & Reseed").ClickAsync(new());
+        var reseed = HostFixture.Button(page, "Reset & Reseed").ClickAsync(new());
         HostFixture.Confirm(dialogs, "Yes, Reset & Reseed");
         await reseed;
         Assert.Equal(10, (await Service.GetEntityCountsAsync(domain.Id))["Products"]);
 
         await page.FindAll("label.reset-option").First(l => l.TextContent.Trim().EndsWith("Products")).QuerySelector(".rz-chkbox-box")!.ClickAsync(new());
-        var reset = Button(page, "Reset Selected").ClickAsync(new());
+        var reset = HostFixture.Button(page, "Reset Selected").ClickAsync(new());
         HostFixture.Confirm(dialogs, "Reset");
         await reset;
         counts = await Service.GetEntityCountsAsync(domain.Id);

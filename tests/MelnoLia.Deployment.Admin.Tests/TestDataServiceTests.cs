@@ -9,7 +9,7 @@ namespace MelnoLia.Deployment.Admin.Tests;
 [Collection("host")]
 public class TestDataServiceTests(HostFixture host)
 {
-    private ITestDataService Service => host.App.Services.CreateScope().ServiceProvider.GetRequiredService<ITestDataService>();
+    private ITestDataService Service => host.TestDataService;
 
     [Fact]
     public async Task Seeding_repairs_a_new_tenant_database_and_stores_the_rows_there()
