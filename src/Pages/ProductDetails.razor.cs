@@ -670,8 +670,8 @@ namespace MelnoLia.Deployment.Admin.Pages
             // The message is passed as markup, which is why it contains <strong> and <br/>. The
             // product name and version are inserted into it as they are.
             var confirm = await DialogService.Confirm(
-                $"Install <strong>{_product?.Name}</strong> v{_product?.Version}?<br/><br/>" +
-                $"This will install {_product?.Modules.Length ?? 0} modules and may require a restart.",
+                builder => builder.AddMarkupContent(0, $"Install <strong>{_product?.Name}</strong> v{_product?.Version}?<br/><br/>" +
+                $"This will install {_product?.Modules.Length ?? 0} modules and may require a restart."),
                 "Install Product",
                 new ConfirmOptions { OkButtonText = "Install", CancelButtonText = "Cancel" }
             );

@@ -127,8 +127,8 @@ public partial class Products : ComponentBase, IDisposable
     private async Task InstallProductAsync(ProductPackage product)
     {
         var confirmed = await DialogService.Confirm(
-            $"Install <strong>{WebUtility.HtmlEncode(product.Name)}</strong> v{WebUtility.HtmlEncode($"{product.Version}")}?<br/><br/>" +
-            $"This will install {product.Modules.Length} modules and may require a restart.",
+            builder => builder.AddMarkupContent(0, $"Install <strong>{WebUtility.HtmlEncode(product.Name)}</strong> v{WebUtility.HtmlEncode($"{product.Version}")}?<br/><br/>" +
+            $"This will install {product.Modules.Length} modules and may require a restart."),
             "Install Product",
             new ConfirmOptions { OkButtonText = "Install", CancelButtonText = "Cancel" });
 

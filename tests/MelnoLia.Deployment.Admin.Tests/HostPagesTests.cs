@@ -70,6 +70,8 @@ public class HostPagesTests(HostFixture host)
         page.WaitForAssertion(() => Assert.Single(page.FindAll(".product-card")));
 
         var install = page.FindAll("button").First(b => b.TextContent.Contains("Install")).ClickAsync(new());
+        dialogs.WaitForAssertion(() => Assert.Equal("Member Portal", dialogs.Find("strong").TextContent));
+        Assert.DoesNotContain("<strong>", dialogs.Find(".rz-dialog").TextContent);
         HostFixture.Confirm(dialogs, "Install");
         await install;
         Assert.Contains("Installed", page.Find(".product-actions").TextContent);
