@@ -18,7 +18,7 @@ public static class ServiceCollectionExtensions
 
         // Register test data services
         services.AddSingleton<ITestDataFactory, TestDataFactory>();
-        // Scoped so each request gets its own TestDataService with the scoped AmsDbContext; the
+        // Scoped so each request gets its own TestDataService; the
         // factory is a singleton, so a seed set through SetSeed is shared by all requests.
         services.AddScoped<ITestDataService, TestDataService>();
 

@@ -15,9 +15,6 @@ public enum ResetableEntityType
     Discounts = 7,
     Inventory = 8,
     Users = 9,
-    /// <summary>
-    /// All has no delete handler in ResetDataAsync and deletes nothing on its own.
-    /// </summary>
     All = 10
 }
 
@@ -32,14 +29,11 @@ public class DataResetRequest
     /// Not read anywhere in ResetDataAsync.
     /// </summary>
     public bool PreserveReferenceData { get; set; } = true;
-    /// <summary>
-    /// Used only by the Customers and Users deletes.
-    /// </summary>
     public bool PreserveAdminUsers { get; set; } = true;
     public bool ReseedAfterReset { get; set; }
     /// <summary>
-    /// Looked up among the available profiles; if it is null or empty and reseeding is on, only the
-    /// admin user is recreated.
+    /// Looked up among the available profiles; if it is null or empty and reseeding is on, no
+    /// reseed happens.
     /// </summary>
     public string? ReseedProfileId { get; set; }
 }

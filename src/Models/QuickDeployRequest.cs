@@ -7,10 +7,6 @@ public class QuickDeployRequest
 {
     public string Hostname { get; set; } = string.Empty;
     public string DisplayName { get; set; } = string.Empty;
-    /// <summary>
-    /// Parsed with Enum.Parse, which is case-sensitive, so it must match a DbProvider member name
-    /// exactly.
-    /// </summary>
     public string DatabaseProvider { get; set; } = "SQLite";
     /// <summary>
     /// Required bundles are added automatically, so listing only "ecommerce" would also enable

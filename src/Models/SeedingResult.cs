@@ -37,9 +37,6 @@ public class ResetResult
 {
     public bool Success { get; set; }
     public string? Error { get; set; }
-    /// <summary>
-    /// Also holds "Seeded …" entries and the admin-recreation marker, not only deletions.
-    /// </summary>
     public Dictionary<string, int> EntitiesDeleted { get; set; } = [];
     public TimeSpan Duration { get; set; }
 

@@ -5,9 +5,6 @@ namespace MelnoLia.Deployment.Admin.Models;
 /// </summary>
 public enum SeedingOperation
 {
-    /// <summary>
-    /// Not used by the service code here.
-    /// </summary>
     Seed,
     Reset,
     PartialReset,
@@ -21,9 +18,6 @@ public class SeedingStatus
 {
     public string DomainId { get; set; } = string.Empty;
     public bool HasBeenSeeded { get; set; }
-    /// <summary>
-    /// Not set by GetSeedingStatusAsync; only the domain id, flag and counts are filled in.
-    /// </summary>
     public DateTime? LastSeedDate { get; set; }
     public string? LastProfileUsed { get; set; }
     public Dictionary<string, int> CurrentEntityCounts { get; set; } = [];

@@ -48,7 +48,7 @@ public class CoreEntityOptions
 public class OptionalEntityOptions
 {
     /// <summary>
-    /// Of these toggles, only Orders, Discounts and Shipping are seeded; the others have no effect
+    /// Of these toggles, only Orders, Reviews, Discounts and Shipping are seeded; the others have no effect
     /// on SeedTestDataAsync.
     /// </summary>
     public EntityToggle Orders { get; set; } = new() { Enabled = true, Count = 100 };
@@ -75,8 +75,7 @@ public class EntityToggle
 public static class TestDataProfiles
 {
     /// <summary>
-    /// A new instance is built on each access, although the service keeps the instances it captured
-    /// at startup.
+    /// A new instance is built on each access.
     /// </summary>
     public static TestDataProfile Minimal => new()
     {
@@ -113,7 +112,7 @@ public static class TestDataProfiles
     };
 
     /// <summary>
-    /// Its Transactions, Sessions, Reviews and Inventory counts are not produced by
+    /// Its Transactions, Sessions and Inventory counts are not produced by
     /// SeedTestDataAsync.
     /// </summary>
     public static TestDataProfile Large => new()
