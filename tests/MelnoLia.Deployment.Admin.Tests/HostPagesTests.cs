@@ -69,7 +69,7 @@ public class HostPagesTests(HostFixture host)
         await page.InvokeAsync(() => page.FindAll(".rz-selectbar .rz-button").First(b => b.TextContent.Contains("Community")).Click());
         page.WaitForAssertion(() => Assert.Single(page.FindAll(".product-card")));
 
-        var install = page.FindAll("button").First(b => b.TextContent.Contains("Install")).ClickAsync(new());
+        var install = HostFixture.Button(page, "Install").ClickAsync(new());
         dialogs.WaitForAssertion(() => Assert.Equal("Member Portal", dialogs.Find("strong").TextContent));
         Assert.DoesNotContain("<strong>", dialogs.Find(".rz-dialog").TextContent);
         HostFixture.Confirm(dialogs, "Install");
@@ -94,7 +94,7 @@ public class HostPagesTests(HostFixture host)
             Assert.Contains("MelnoLia 3.1+", page.Markup);
             Assert.Contains("Apply to Domain", page.Markup);
 
-            var install = page.FindAll("button").First(b => b.TextContent.Contains("Install")).ClickAsync(new());
+            var install = HostFixture.Button(page, "Install").ClickAsync(new());
             HostFixture.Confirm(dialogs, "Install");
             await install;
             Assert.Contains("Installed", page.Markup);
@@ -107,7 +107,7 @@ public class HostPagesTests(HostFixture host)
 
         var unknown = ctx.Render<ProductDetails>(p => p.Add(x => x.ProductId, "no-such-product"));
         unknown.WaitForAssertion(() => Assert.Contains("Failed to load product", unknown.Markup));
-        await unknown.InvokeAsync(() => unknown.FindAll("button").First(b => b.TextContent.Contains("Go Back")).Click());
+        await HostFixture.Button(unknown, "Go Back").ClickAsync(new());
         unknown.WaitForAssertion(() => Assert.EndsWith("/admin/deployment/products", ctx.Services.GetRequiredService<NavigationManager>().Uri));
     }
 

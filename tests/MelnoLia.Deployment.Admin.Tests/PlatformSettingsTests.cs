@@ -16,7 +16,7 @@ public class PlatformSettingsTests(HostFixture host)
         page.WaitForAssertion(() => Assert.Equal(11, page.FindAll(".module-card").Count));
 
         await page.FindAll(".module-card").First(c => c.TextContent.Contains("MelnoLia.Email.Admin")).QuerySelector(".rz-switch")!.ClickAsync(new());
-        await page.FindAll("button").First(b => b.TextContent.Contains("Save Changes")).ClickAsync(new());
+        await HostFixture.Button(page, "Save Changes").ClickAsync(new());
 
         var modules = host.App.Services.GetRequiredService<ModuleRegistry>().Modules;
         Assert.Equal(["MelnoLia.Email.Admin"], host.App.Services.GetRequiredService<DomainContext>().EnabledModuleIds);
@@ -25,7 +25,7 @@ public class PlatformSettingsTests(HostFixture host)
         Assert.True(modules["Deployment Admin"].Enabled);
 
         await page.Find("input[name=displayName]").ChangeAsync(new() { Value = "Unsaved name" });
-        await page.FindAll("button").First(b => b.TextContent.Contains("Reset")).ClickAsync(new());
+        await HostFixture.Button(page, "Reset").ClickAsync(new());
         page.WaitForAssertion(() => Assert.Equal("Platform Admin", page.Find("input[name=displayName]").GetAttribute("value")));
     }
 }
