@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MelnoLia.Auth.Core.Services;
 using System.Linq;
+using System.Net;
 using System.Net.Http.Json;
 using Radzen;
 using Radzen.Blazor;
@@ -599,7 +600,8 @@ namespace MelnoLia.Deployment.Admin.Pages
             // or absent without shifting each other's frames.
             builder.OpenRegion(sequence);
             builder.OpenElement(0, "a");
-            builder.AddAttribute(1, "href", url);
+            // Only http and https links get an href, so a script URL in the payload cannot run.
+            builder.AddAttribute(1, "href", url.StartsWith("https://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ? url : null);
             // Links open in a new tab so the admin page stays open.
             builder.AddAttribute(2, "target", "_blank");
             builder.AddAttribute(3, "class", "link-external");
@@ -668,9 +670,9 @@ namespace MelnoLia.Deployment.Admin.Pages
         private async Task InstallProductAsync()
         {
             // The message is passed as markup, which is why it contains <strong> and <br/>. The
-            // product name and version are inserted into it as they are.
+            // product name and version are HTML-encoded into it.
             var confirm = await DialogService.Confirm(
-                builder => builder.AddMarkupContent(0, $"Install <strong>{_product?.Name}</strong> v{_product?.Version}?<br/><br/>" +
+                builder => builder.AddMarkupContent(0, $"Install <strong>{WebUtility.HtmlEncode(_product?.Name)}</strong> v{WebUtility.HtmlEncode(_product?.Version)}?<br/><br/>" +
                 $"This will install {_product?.Modules.Length ?? 0} modules and may require a restart."),
                 "Install Product",
                 new ConfirmOptions { OkButtonText = "Install", CancelButtonText = "Cancel" }
@@ -681,6 +683,7 @@ namespace MelnoLia.Deployment.Admin.Pages
             if (confirm != true) return;
 
             _installing = true;
+            StateHasChanged();
 
             try
             {

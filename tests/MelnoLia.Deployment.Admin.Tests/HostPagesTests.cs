@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using System.Text.RegularExpressions;
 using Bunit;
 using MelnoLia.Deployment.Admin.Pages;
@@ -109,6 +110,49 @@ public class HostPagesTests(HostFixture host)
         unknown.WaitForAssertion(() => Assert.Contains("Failed to load product", unknown.Markup));
         await HostFixture.Button(unknown, "Go Back").ClickAsync(new());
         unknown.WaitForAssertion(() => Assert.EndsWith("/admin/deployment/products", ctx.Services.GetRequiredService<NavigationManager>().Uri));
+    }
+
+    [Fact]
+    public async Task Product_details_encodes_the_payload_links_only_to_http_and_is_busy_while_installing()
+    {
+        using var ctx = host.NewContext();
+        var library = new HeldLibrary();
+        ctx.Services.AddSingleton<IHttpClientFactory>(library);
+        var dialogs = ctx.Render<RadzenDialog>();
+        var page = ctx.Render<ProductDetails>(p => p.Add(x => x.ProductId, "odd"));
+        page.WaitForAssertion(() => Assert.Contains("Source Code", page.Markup));
+        Assert.Equal([null, "https://example.com/odd"], page.FindAll("a.link-external").Select(a => a.GetAttribute("href")));
+
+        var install = HostFixture.Button(page, "Install").ClickAsync(new());
+        dialogs.WaitForAssertion(() => Assert.Equal("<em>Odd</em>", dialogs.Find("strong").TextContent));
+        HostFixture.Confirm(dialogs, "Install");
+        page.WaitForAssertion(() => Assert.True(page.FindAll("button").Last().HasAttribute("disabled")));
+        library.Apply.SetResult();
+        await install;
+        Assert.Contains("Installed", page.Markup);
+    }
+
+    /// <summary>A product library whose product carries markup and a script link, and whose install waits for the test.</summary>
+    private sealed class HeldLibrary : HttpMessageHandler, IHttpClientFactory
+    {
+        public TaskCompletionSource Apply { get; } = new();
+
+        public HttpClient CreateClient(string name) => new(this, disposeHandler: false) { BaseAddress = new Uri(HostFixture.AdminUrl) };
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var path = request.RequestUri!.AbsolutePath;
+            if (path.EndsWith("/apply")) await Apply.Task;
+            return new HttpResponseMessage
+            {
+                Content = JsonContent.Create<object>(path switch
+                {
+                    "/api/deployment/mode" => new { mode = "Single" },
+                    "/api/products/odd" => new { id = "odd", name = "<em>Odd</em>", version = "1.0", projectUrl = "javascript:alert(1)", repositoryUrl = "https://example.com/odd" },
+                    _ => new { success = true }
+                })
+            };
+        }
     }
 
     [Fact]
