@@ -350,7 +350,8 @@ public partial class DomainEdit
                 try
                 {
                     var request = new HttpRequestMessage(HttpMethod.Post, $"{baseUrl}/api/cache/invalidate-domains");
-                    if (!string.IsNullOrEmpty(internalKey))
+                    // The key goes over plain HTTP only to a local tenant, as TestDataService does.
+                    if (!string.IsNullOrEmpty(internalKey) && (baseUrl.StartsWith("https") || hostname.Contains("localhost") || hostname.StartsWith("127.")))
                     {
                         request.Headers.Add("X-Internal-Key", internalKey);
                     }
@@ -423,12 +424,10 @@ public partial class DomainEdit
                 var expectedConn = _domain.ConnectionString;
                 var actualMasked = configInfo.ConnectionStringMasked ?? "";
 
-                // The match test is loose: the third clause alone passes whenever a connection
-                // string was entered and the tenant reports anything other than "(empty)", so a
-                // differing string still shows as verified. An empty expected string makes the
-                // first clause true too, because every string contains the empty string.
-                if (actualMasked.Contains(expectedConn) || expectedConn.Contains(actualMasked.Replace("***", "")) ||
-                    (!string.IsNullOrEmpty(expectedConn) && actualMasked != "(empty)"))
+                // The tenant masks secrets as ***, so a match is the whole string, the string up
+                // to the mask, or no connection string on either side.
+                if ((!string.IsNullOrEmpty(expectedConn) && actualMasked.Contains(expectedConn)) || expectedConn.Contains(actualMasked.Replace("***", "")) ||
+                    (string.IsNullOrEmpty(expectedConn) && actualMasked == "(empty)"))
                 {
                     NotificationService.Notify(NotificationSeverity.Success, "Config Verified", message, duration: 3000);
                 }

@@ -62,6 +62,22 @@ public class DomainEditTests(HostFixture host)
     }
 
     [Fact]
+    public async Task Verify_config_tells_the_tenants_own_connection_string_from_another()
+    {
+        using var ctx = host.NewContext();
+        var domain = host.AddDomain(host.NextTenant());
+        var page = ctx.Render<DomainEdit>(p => p.Add(x => x.DomainId, domain.Id));
+        page.WaitForElement(".module-item");
+
+        await Click(page, "Verify Config");
+        Assert.StartsWith("Config Verified", HostFixture.LastNotice(ctx));
+
+        await page.Find("input[name=ConnectionString]").ChangeAsync(new() { Value = "Data Source=other.db" });
+        await Click(page, "Verify Config");
+        Assert.StartsWith("Config Mismatch", HostFixture.LastNotice(ctx));
+    }
+
+    [Fact]
     public async Task Themes_are_cloned_deleted_and_selected()
     {
         using var ctx = host.NewContext();

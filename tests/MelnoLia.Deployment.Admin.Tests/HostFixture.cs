@@ -18,7 +18,7 @@ namespace MelnoLia.Deployment.Admin.Tests;
 public sealed class HostFixture : IAsyncLifetime
 {
     public const string AdminUrl = "http://localhost:5290";
-    private static readonly int[] TenantPorts = [5291, 5292, 5293, 5294, 5295];
+    private static readonly int[] TenantPorts = [5291, 5292, 5293, 5294, 5295, 5296, 5300];
     private int _tenantsHandedOut;
 
     public WebApplication App { get; private set; } = default!;
