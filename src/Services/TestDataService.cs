@@ -168,7 +168,7 @@ public class TestDataService : ITestDataService
             // Generate entities based on profile
             var categories = _dataFactory.GenerateCategories(profile.CoreEntities.CategoryCount).ToList();
             // Counts record how many entities were generated, not how many the tenant accepted. A
-            // rejected POST is only logged and is still counted here.
+            // rejected POST is logged, and any rejection fails the seed once all are sent.
             entitiesCreated["Categories"] = categories.Count;
 
             var products = _dataFactory.GenerateProducts(
@@ -226,6 +226,8 @@ public class TestDataService : ITestDataService
                 "Seeding data via tenant API at {BaseUrl}",
                 baseUrl);
 
+            var rejected = 0;
+
             // Seed categories
             _logger.LogInformation("Seeding {Count} categories...", categories.Count);
             // Each entity gets its own request, so a profile with N entities makes N sequential
@@ -247,6 +249,7 @@ public class TestDataService : ITestDataService
                 {
                     var error = await response.Content.ReadAsStringAsync(ct);
                     _logger.LogWarning("Failed to create category {Name}: {Error}", category.Name, error);
+                    rejected++;
                 }
             }
 
@@ -275,6 +278,7 @@ public class TestDataService : ITestDataService
                 {
                     var error = await response.Content.ReadAsStringAsync(ct);
                     _logger.LogWarning("Failed to create product {Name}: {Error}", product.Name, error);
+                    rejected++;
                 }
             }
 
@@ -295,6 +299,7 @@ public class TestDataService : ITestDataService
                 {
                     var error = await response.Content.ReadAsStringAsync(ct);
                     _logger.LogWarning("Failed to create customer {Email}: {Error}", customer.Email, error);
+                    rejected++;
                 }
             }
 
@@ -337,6 +342,7 @@ public class TestDataService : ITestDataService
                     {
                         var error = await response.Content.ReadAsStringAsync(ct);
                         _logger.LogWarning("Failed to create order {OrderNumber}: {Error}", order.OrderNumber, error);
+                        rejected++;
                     }
                 }
             }
@@ -362,6 +368,7 @@ public class TestDataService : ITestDataService
                     {
                         var error = await response.Content.ReadAsStringAsync(ct);
                         _logger.LogWarning("Failed to create review for product {ProductId}: {Error}", review.ProductId, error);
+                        rejected++;
                     }
                 }
             }
@@ -391,6 +398,7 @@ public class TestDataService : ITestDataService
                     {
                         var error = await response.Content.ReadAsStringAsync(ct);
                         _logger.LogWarning("Failed to create discount {Code}: {Error}", discount.Code, error);
+                        rejected++;
                     }
                 }
             }
@@ -418,8 +426,14 @@ public class TestDataService : ITestDataService
                     {
                         var error = await response.Content.ReadAsStringAsync(ct);
                         _logger.LogWarning("Failed to create shipping method {Name}: {Error}", method.Name, error);
+                        rejected++;
                     }
                 }
+            }
+
+            if (rejected > 0)
+            {
+                return SeedingResult.Failed($"The tenant rejected {rejected} of the generated entities");
             }
 
             _logger.LogInformation(
@@ -569,8 +583,7 @@ public class TestDataService : ITestDataService
             stopwatch.Stop();
 
             // A reseed happens only when the flag is set and the profile id matches a known
-            // profile; an unknown id is skipped silently. The reseed's own result is discarded, so
-            // the reset reports success either way.
+            // profile; an unknown id is skipped silently. A failed reseed fails the reset.
             if (request.ReseedAfterReset && !string.IsNullOrEmpty(request.ReseedProfileId))
             {
                 var profile = GetAvailableProfiles()
@@ -579,7 +592,8 @@ public class TestDataService : ITestDataService
                 {
                     // This reuses SeedTestDataAsync, which builds its own client and records its
                     // own seeding status.
-                    await SeedTestDataAsync(domainId, profile, ct);
+                    var reseed = await SeedTestDataAsync(domainId, profile, ct);
+                    if (!reseed.Success) return ResetResult.Failed($"Reseed failed: {reseed.Error}");
                 }
             }
 

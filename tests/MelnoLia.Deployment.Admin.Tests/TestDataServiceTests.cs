@@ -31,16 +31,28 @@ public class TestDataServiceTests(HostFixture host)
     }
 
     [Fact]
-    public async Task Seeding_fails_for_an_unknown_domain_and_without_the_internal_key()
+    public async Task Seeding_fails_for_an_unknown_domain_without_the_internal_key_and_when_the_tenant_refuses_the_key()
     {
         Assert.Equal("Domain not found: nope", (await Service.SeedTestDataAsync("nope", TestDataProfiles.Minimal)).Error);
 
         var domain = host.AddDomain("nokey.example");
-        var withoutKey = new TestDataService(host.Store, new TestDataFactory(), host.App.Services.GetRequiredService<IHttpClientFactory>(),
-            new ConfigurationBuilder().Build(), NullLogger<TestDataService>.Instance);
-        var result = await withoutKey.SeedTestDataAsync(domain.Id, TestDataProfiles.Minimal);
+        var result = await WithKey(null).SeedTestDataAsync(domain.Id, TestDataProfiles.Minimal);
         Assert.StartsWith("Auth:InternalServiceKey is not configured", result.Error);
+
+        var refused = host.AddDomain(host.NextTenant());
+        result = await WithKey("wrong-key").SeedTestDataAsync(refused.Id, TestDataProfiles.Minimal);
+        Assert.StartsWith("The tenant rejected", result.Error);
+        var reset = await WithKey("wrong-key").ResetDataAsync(refused.Id, new DataResetRequest
+        {
+            EntityTypes = [ResetableEntityType.Orders], ReseedAfterReset = true, ReseedProfileId = "minimal"
+        });
+        Assert.StartsWith("Reseed failed: The tenant rejected", reset.Error);
     }
+
+    private TestDataService WithKey(string? internalKey) => new(host.Store, new TestDataFactory(),
+        host.App.Services.GetRequiredService<IHttpClientFactory>(),
+        new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["Auth:InternalServiceKey"] = internalKey }).Build(),
+        NullLogger<TestDataService>.Instance);
 
     [Fact]
     public async Task Reset_all_empties_the_tenant_and_a_reset_can_reseed_with_a_profile()
