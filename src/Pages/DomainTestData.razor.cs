@@ -283,10 +283,14 @@ public partial class DomainTestData
                 ReseedAfterReset = false
             };
 
-            await TestDataService.ResetDataAsync(DomainId, request);
+            var reset = await TestDataService.ResetDataAsync(DomainId, request);
+            if (!reset.Success)
+            {
+                NotificationService.Notify(Radzen.NotificationSeverity.Error, "Reset Failed", reset.Error);
+                return;
+            }
             // The reset request asks for no reseed, so seeding happens here with the operator's
-            // toggles applied. The reset result is not checked, so seeding runs even if the reset
-            // failed.
+            // toggles applied, once the reset has succeeded.
             await SeedData();
         }
         finally

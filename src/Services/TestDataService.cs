@@ -617,8 +617,7 @@ public class TestDataService : ITestDataService
     {
         try
         {
-            // This catches every exception, cancellation included, and returns 0 instead. A count
-            // of 0 therefore cannot be told apart from a failed call.
+            // An exception, cancellation included, is logged and rethrown, so the reset fails.
             var response = await httpClient.DeleteAsync(endpoint, ct);
             if (response.IsSuccessStatusCode)
             {
@@ -639,7 +638,7 @@ public class TestDataService : ITestDataService
         catch (Exception ex)
         {
             _logger.LogWarning(ex, "Error calling bulk delete endpoint {Endpoint}", endpoint);
-            return 0;
+            throw;
         }
     }
 

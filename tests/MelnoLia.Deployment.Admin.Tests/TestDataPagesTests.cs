@@ -97,6 +97,14 @@ public class TestDataPagesTests(HostFixture host)
         await page.FindAll("label.reset-option").First(l => l.TextContent.Trim().EndsWith("Products")).QuerySelector(".rz-chkbox-box")!.ClickAsync(new());
         var reset = HostFixture.Button(page, "Reset Selected").ClickAsync(new());
         HostFixture.Confirm(dialogs, "Reset");
+        var hostname = domain.Hostname;
+        domain.Hostname = "localhost:5288";
+        reseed = HostFixture.Button(page, "Reset & Reseed").ClickAsync(new());
+        HostFixture.Confirm(dialogs, "Yes, Reset & Reseed");
+        await reseed;
+        Assert.StartsWith("Reset Failed", HostFixture.LastNotice(ctx));
+        domain.Hostname = hostname;
+
         await reset;
         counts = await Service.GetEntityCountsAsync(domain.Id);
         Assert.Equal((0, 5), (counts["Products"], counts["Categories"]));
