@@ -750,7 +750,7 @@ public class TestDataService : ITestDataService
             else
             {
                 // Step 2a: Generate database path for SQLite
-                var connectionString = request.DatabaseProvider;
+                var connectionString = string.Empty;
                 // Only the exact string "SQLite" gets a generated file path; the comparison is
                 // case-sensitive.
                 if (request.DatabaseProvider == "SQLite")

@@ -43,6 +43,9 @@ public class TestDataPagesTests(HostFixture host)
         var again = await Service.QuickDeployAsync(new QuickDeployRequest { Hostname = hostname, ProfileId = "minimal" });
         Assert.Equal(domain.Id, again.DomainId);
         Assert.Single(host.Store.GetDomains(), d => d.Hostname == hostname);
+
+        await Service.QuickDeployAsync(new QuickDeployRequest { Hostname = "localhost:5289", DatabaseProvider = "PostgreSQL", ProfileId = "minimal" });
+        Assert.Equal("", host.Store.GetDomains().Single(d => d.Hostname == "localhost:5289").ConnectionString);
     }
 
     [Fact]
@@ -94,9 +97,6 @@ public class TestDataPagesTests(HostFixture host)
         await reseed;
         Assert.Equal(10, (await Service.GetEntityCountsAsync(domain.Id))["Products"]);
 
-        await page.FindAll("label.reset-option").First(l => l.TextContent.Trim().EndsWith("Products")).QuerySelector(".rz-chkbox-box")!.ClickAsync(new());
-        var reset = HostFixture.Button(page, "Reset Selected").ClickAsync(new());
-        HostFixture.Confirm(dialogs, "Reset");
         var hostname = domain.Hostname;
         domain.Hostname = "localhost:5288";
         reseed = HostFixture.Button(page, "Reset & Reseed").ClickAsync(new());
@@ -105,6 +105,9 @@ public class TestDataPagesTests(HostFixture host)
         Assert.StartsWith("Reset Failed", HostFixture.LastNotice(ctx));
         domain.Hostname = hostname;
 
+        await page.FindAll("label.reset-option").First(l => l.TextContent.Trim().EndsWith("Products")).QuerySelector(".rz-chkbox-box")!.ClickAsync(new());
+        var reset = HostFixture.Button(page, "Reset Selected").ClickAsync(new());
+        HostFixture.Confirm(dialogs, "Reset");
         await reset;
         counts = await Service.GetEntityCountsAsync(domain.Id);
         Assert.Equal((0, 5), (counts["Products"], counts["Categories"]));
