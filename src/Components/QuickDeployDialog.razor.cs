@@ -257,7 +257,7 @@ public class QuickDeployDialog : ComponentBase
             var request = new QuickDeployRequest
             {
                 Hostname = _hostname.Trim(),
-                DisplayName = string.IsNullOrWhiteSpace(_displayName) ? _hostname : _displayName.Trim(),
+                DisplayName = string.IsNullOrWhiteSpace(_displayName) ? _hostname.Trim() : _displayName.Trim(),
                 BundleIds = selectedBundleIds,
                 ProfileId = _selectedProfileId,
                 ActivateImmediately = true

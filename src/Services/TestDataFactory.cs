@@ -45,7 +45,7 @@ public class TestDataFactory : ITestDataFactory
                 CreatedAt = DateTime.UtcNow.AddDays(-30)
             });
             // The admin counts toward the requested total, so one fewer random user is generated.
-            count--;
+            count = Math.Max(count - 1, 0);
         }
 
         // Bogus runs rules in the order they are declared. Email and Username read FirstName and
@@ -249,8 +249,8 @@ public class TestDataFactory : ITestDataFactory
             .RuleFor(d => d.MinimumOrderAmount, f => f.Random.Bool(0.6f) ? f.PickRandom(new[] { 20m, 50m, 100m }) : null)
             .RuleFor(d => d.MaxUses, f => f.Random.Bool(0.5f) ? f.Random.Int(50, 500) : null)
             .RuleFor(d => d.UsedCount, (f, d) => d.MaxUses.HasValue ? f.Random.Int(0, d.MaxUses.Value / 2) : f.Random.Int(0, 100))
-            .RuleFor(d => d.StartsAt, f => f.Date.Past(30))
-            .RuleFor(d => d.ExpiresAt, f => f.Random.Bool(0.7f) ? f.Date.Future(90) : null)
+            .RuleFor(d => d.StartsAt, f => f.Date.Recent(30))
+            .RuleFor(d => d.ExpiresAt, f => f.Random.Bool(0.7f) ? f.Date.Soon(90) : null)
             .RuleFor(d => d.IsActive, f => f.Random.Bool(0.8f));
 
         return faker.Generate(count);

@@ -890,7 +890,7 @@ public class TestDataService : ITestDataService
     /// The cache is static, so it is shared by all instances of this service. It lives only in
     /// process memory and is lost on restart.
     /// </summary>
-    private static readonly Dictionary<string, SeedingStatus> _seedingStatusCache = new();
+    private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, SeedingStatus> _seedingStatusCache = new();
 
     private void UpdateSeedingStatus(
         string domainId,
