@@ -8,6 +8,7 @@ using Radzen;
 using Radzen.Blazor;
 using MelnoLia.AMS.Interfaces;
 using MelnoLia.AMS.Services;
+using MelnoLia.Deployment.Admin.Services;
 using MelnoLia.Core.Components;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -350,8 +351,8 @@ public partial class DomainEdit
                 try
                 {
                     var request = new HttpRequestMessage(HttpMethod.Post, $"{baseUrl}/api/cache/invalidate-domains");
-                    // The key goes over plain HTTP only to a local tenant, as TestDataService does.
-                    if (!string.IsNullOrEmpty(internalKey) && (baseUrl.StartsWith("https") || hostname.Contains("localhost") || hostname.StartsWith("127.")))
+                    // The key goes over plain HTTP only to a local tenant.
+                    if (!string.IsNullOrEmpty(internalKey) && (baseUrl.StartsWith("https") || TestDataService.IsLocalTenant(hostname)))
                     {
                         request.Headers.Add("X-Internal-Key", internalKey);
                     }

@@ -72,7 +72,7 @@ public class TestDataService : ITestDataService
 
             // Create HTTP client for tenant API
             var httpClient = _httpClientFactory.CreateClient();
-            var scheme = domain.Hostname.Contains("localhost") || domain.Hostname.StartsWith("127.") ? "http" : "https";
+            var scheme = IsLocalTenant(domain.Hostname) ? "http" : "https";
             var baseUrl = $"{scheme}://{domain.Hostname}";
             httpClient.BaseAddress = new Uri(baseUrl);
             // The 60-second limit applies to each request separately. A timeout surfaces as a
@@ -489,7 +489,7 @@ public class TestDataService : ITestDataService
 
             // Create HTTP client for tenant API
             var httpClient = _httpClientFactory.CreateClient();
-            var scheme = domain.Hostname.Contains("localhost") || domain.Hostname.StartsWith("127.") ? "http" : "https";
+            var scheme = IsLocalTenant(domain.Hostname) ? "http" : "https";
             var baseUrl = $"{scheme}://{domain.Hostname}";
             httpClient.BaseAddress = new Uri(baseUrl);
             httpClient.Timeout = TimeSpan.FromSeconds(60);
@@ -947,6 +947,11 @@ public class TestDataService : ITestDataService
         }
         return bundles;
     }
+
+    /// <summary>
+    /// A tenant on this machine is called over plain HTTP; any other over HTTPS.
+    /// </summary>
+    internal static bool IsLocalTenant(string hostname) => hostname.Contains("localhost") || hostname.StartsWith("127.");
 
     private TenantDbContext CreateTenantDbContext(DomainInfo domain)
     {
