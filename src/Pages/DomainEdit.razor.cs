@@ -209,7 +209,7 @@ public partial class DomainEdit
 
     private async Task SaveDomainAsync()
     {
-        Console.WriteLine($"SAVE DOMAIN ASYNC ######################");
+        Console.WriteLine("SAVE DOMAIN ASYNC ######################");
         Logger.LogInformation("SAVE DOMAIN ASYNC ######################");
         Logger.LogInformation("SaveDomainAsync called - IsNew: {IsNew}, Hostname: {Hostname}", _isNew, _domain.Hostname);
 

@@ -860,21 +860,13 @@ public class TestDataService : ITestDataService
 
         try
         {
-            var dbContext = CreateTenantDbContext(domain);
-            try
-            {
-                // Check if there are any products (as indicator of seeded data)
-                var hasProducts = await dbContext.Products.AnyAsync();
-                if (hasProducts) return true;
+            await using var dbContext = CreateTenantDbContext(domain);
+            // Check if there are any products (as indicator of seeded data)
+            var hasProducts = await dbContext.Products.AnyAsync();
+            if (hasProducts) return true;
 
-                // Also check categories
-                var hasCategories = await dbContext.Categories.AnyAsync();
-                return hasCategories;
-            }
-            finally
-            {
-                if (dbContext is not null) await dbContext.DisposeAsync();
-            }
+            // Also check categories
+            return await dbContext.Categories.AnyAsync();
         }
         catch (Exception ex)
         {
@@ -1022,26 +1014,19 @@ public class TestDataService : ITestDataService
     {
         try
         {
-            var dbContext = CreateTenantDbContext(domain);
-            try
+            await using var dbContext = CreateTenantDbContext(domain);
+            // Each count is a separate query. If any one of them fails, the whole result
+            // becomes an empty dictionary rather than a partial one.
+            return new Dictionary<string, int>
             {
-                // Each count is a separate query. If any one of them fails, the whole result
-                // becomes an empty dictionary rather than a partial one.
-                return new Dictionary<string, int>
-                {
-                    ["Categories"] = await dbContext.Categories.CountAsync(),
-                    ["Products"] = await dbContext.Products.CountAsync(),
-                    ["Customers"] = await dbContext.Customers.CountAsync(),
-                    ["Orders"] = await dbContext.Orders.CountAsync(),
-                    ["Reviews"] = await dbContext.ProductReviews.CountAsync(),
-                    ["Discounts"] = await dbContext.DiscountCodes.CountAsync(),
-                    ["ShippingMethods"] = await dbContext.ShippingMethods.CountAsync()
-                };
-            }
-            finally
-            {
-                if (dbContext is not null) await dbContext.DisposeAsync();
-            }
+                ["Categories"] = await dbContext.Categories.CountAsync(),
+                ["Products"] = await dbContext.Products.CountAsync(),
+                ["Customers"] = await dbContext.Customers.CountAsync(),
+                ["Orders"] = await dbContext.Orders.CountAsync(),
+                ["Reviews"] = await dbContext.ProductReviews.CountAsync(),
+                ["Discounts"] = await dbContext.DiscountCodes.CountAsync(),
+                ["ShippingMethods"] = await dbContext.ShippingMethods.CountAsync()
+            };
         }
         catch (Exception ex)
         {
